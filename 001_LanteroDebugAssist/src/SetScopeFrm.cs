@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Project = EnvDTE.Project;
+using VSSpecific90 = Lantero.DebugAssist.VSSpecific80;
 
 namespace Lantero.DebugAssist
 {
@@ -20,7 +21,7 @@ namespace Lantero.DebugAssist
     {
         private System.ComponentModel.IContainer components;
 
-        private MultiStateTreeView trvSelectModule;
+        private MultiStateTreeView.MultiStateTreeView trvSelectModule;
         private System.Windows.Forms.Label lblSelModule;
         private System.Windows.Forms.Button btnAddModule;
         private System.Windows.Forms.Button btnBrowse;
@@ -97,7 +98,7 @@ namespace Lantero.DebugAssist
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.trvSelectModule = new MultiStateTreeView();
+            this.trvSelectModule = new MultiStateTreeView.MultiStateTreeView();
             this.lblSelModule = new System.Windows.Forms.Label();
             this.btnAddModule = new System.Windows.Forms.Button();
             this.btnBrowse = new System.Windows.Forms.Button();
