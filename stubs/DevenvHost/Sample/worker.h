@@ -1,0 +1,4 @@
+#pragma once
+
+int Sum(int count);
+void RunWorkers(int threads);
