@@ -142,14 +142,14 @@ namespace Lantero.DebugAssist
 
 			string	errorStr = "";
 
+			Licensing.SaveProductDates();
+
 			Licensing.CheckProductDates( ref errorStr );
 
 			if( errorStr.Length > 0 )
 			{
 				MessageBox.Show( errorStr );
 			}
-
-			Licensing.SaveProductDates();
 		}
 
 		public void UpdateResult()
