@@ -73,10 +73,10 @@ namespace Lantero.DebugAssist.Tests
 					continue;
 				}
 				Forms.Add(f.GetType().Name);
-				if (handlers.Count > 0)
-					handlers.Dequeue()(f);
-				else
-					f.Close();
+				// Answered from the form's own message loop, so that a window the answer opens is
+				// answered in turn.
+				Action<Form> handler = handlers.Count > 0 ? handlers.Dequeue() : (Action<Form>)(x => x.Close());
+				f.BeginInvoke(new Action(() => handler(f)));
 			}
 		}
 
