@@ -155,9 +155,12 @@ namespace Lantero.DebugAssist
 				{
 					ProcessedResultNode node = (ProcessedResultNode)tItem.openNodeList[r];
 					int x = Margin;
-					foreach (ProcessedResultNode child in node.childNodes)
+					for (int k = 0; k < node.childNodes.Count; k++)
 					{
-						int w = Math.Max(MinNodeWidth, (int)(child.GetPercentage() * width));
+						ProcessedResultNode child = (ProcessedResultNode)node.childNodes[k];
+						// The last child has no next sibling to measure to: it takes the rest of the row.
+						int share = k + 1 < node.childNodes.Count ? (int)(child.GetPercentage() * width) : Margin + width - x;
+						int w = Math.Max(MinNodeWidth, share);
 						child.Rect = new Rectangle(x, y, w, RowHeight);
 						x += w;
 					}
