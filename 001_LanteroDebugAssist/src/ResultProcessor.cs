@@ -492,9 +492,11 @@ namespace Lantero.DebugAssist
 		{
 			foreach (ProcessedResultNode child in node.childNodes)
 			{
-				if (child.nodeType == ProcessedResultNodeType.FunctionNode && child.resultData.lineDebugInfo.funcInfo != null)
+				// A function node holds the calling line; the function it calls runs its first child.
+				if (child.nodeType == ProcessedResultNodeType.FunctionNode && child.childNodes.Count > 0
+					&& ((ProcessedResultNode)child.childNodes[0]).resultData.lineDebugInfo.funcInfo != null)
 				{
-					FuncDebugInfo func = child.resultData.lineDebugInfo.funcInfo;
+					FuncDebugInfo func = ((ProcessedResultNode)child.childNodes[0]).resultData.lineDebugInfo.funcInfo;
 					string file = func.fileInfo != null ? func.fileInfo.Name : "";
 					CallListFileItem item = (CallListFileItem)files[file];
 					if (item == null)
