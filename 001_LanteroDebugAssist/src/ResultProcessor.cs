@@ -224,8 +224,12 @@ namespace Lantero.DebugAssist
 			if (node.resultData == null || node.resultData.lineDebugInfo == null)
 				return "";
 			LineDebugInfo line = node.resultData.lineDebugInfo;
-			if (node.nodeType == ProcessedResultNodeType.FunctionNode && line.funcInfo != null)
-				return line.funcInfo.Name;
+			// A function box is named after the function it runs: that of its first line.
+			if (node.nodeType == ProcessedResultNodeType.FunctionNode)
+			{
+				ProcessedResultNode first = node.childNodes.Count > 0 ? (ProcessedResultNode)node.childNodes[0] : node;
+				return first.resultData.lineDebugInfo.funcInfo != null ? first.resultData.lineDebugInfo.funcInfo.Name : "";
+			}
 			if (node.nodeType == ProcessedResultNodeType.LoopHeadNode)
 				return "Loop Ln" + line.lineNumber;
 			return "Ln" + line.lineNumber;
