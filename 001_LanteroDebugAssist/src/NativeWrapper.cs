@@ -6,6 +6,8 @@ using System.Text;
 using Iced.Intel;
 using Decoder = Iced.Intel.Decoder;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantero.DebugAssist.Tests")]
+
 namespace Lantero.DebugAssist
 {
 	/// <summary>
