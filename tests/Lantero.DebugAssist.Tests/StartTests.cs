@@ -57,6 +57,42 @@ namespace Lantero.DebugAssist.Tests
 			Assert.Equal("Indeterminate Unchecked Checked /bin/true", states);
 		}
 
+		[Fact]
+		public void ExceptionsAreEditedPerNodeInheritedBelowItAndExtraNodesCanBeDeleted()
+		{
+			HostedPackage hp = HostedPackage.Load();
+			string inherited = null;
+			int extraBefore = 0, extraAfter = 0;
+			Dialogs d = hp.Invoke(272, f =>
+			{
+				MultiStateTreeView.MultiStateTreeView tree = f.Find<MultiStateTreeView.MultiStateTreeView>("trvSelectModule");
+				TreeNode projectNode = tree.Nodes[0].Nodes[0];
+				tree.SelectedNode = projectNode;
+				f.Find<CheckBox>("chkFromParent").Checked = false;
+				f.Find<TextBox>("textExceptions").Text = "Foo; Bar {Baz}";
+				tree.SelectedNode = projectNode.Nodes[1];    // leaving the project saves its list
+				inherited = f.Find<TextBox>("textExceptions").Text;
+
+				f.Find<Button>("btnAddModule").PerformClick();
+				TreeNode module = tree.Nodes[1].Nodes[0];
+				extraBefore = tree.Nodes[1].Nodes.Count;
+				ToolStripMenuItem delete = f.Field<ToolStripMenuItem>("deleteNodeToolStripMenuItem");
+				delete.Tag = module;
+				delete.PerformClick();
+				extraAfter = tree.Nodes[1].Nodes.Count;
+				f.Find<Button>("btnOK").PerformClick();
+			}, f => { f.Find<TextBox>("txtModFile").Text = "/opt/trace/tracer.dll"; f.Find<Button>("btnOK").PerformClick(); });
+			Assert.Equal("Foo; Bar\r\n{Baz}", inherited);
+			DAProcess proc = hp.Control.Field<DAProcess>("daProcess");
+			ProjectEntry project = (ProjectEntry)proc.moduleList.ChildrenHash["Sample"];
+			Assert.Equal(new object[] { "Foo", "Bar" }, project.ExceptList.ToArray());
+			Assert.Equal(new object[] { "Baz" }, project.ExclusiveList.ToArray());
+			Assert.Equal(new[] { "Are you sure to delete this node and all its children?" }, d.Messages.ToArray());
+			Assert.Equal(1, extraBefore);
+			Assert.Equal(0, extraAfter);
+			Assert.Empty(proc.extraModuleList.Children);
+		}
+
 		private static string[] SortedNames(Hashtable files)
 		{
 			ArrayList names = new ArrayList();

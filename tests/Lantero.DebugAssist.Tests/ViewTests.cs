@@ -88,11 +88,24 @@ namespace Lantero.DebugAssist.Tests
 			ProcessedResultNode main = (ProcessedResultNode)t.processedResults.childNodes[0];
 			Mouse("MouseClick", MouseButtons.Left, Middle(main));
 			ProcessedResultNode first = (ProcessedResultNode)main.childNodes[0];
+			Mouse("MouseClick", MouseButtons.Left, Middle(first));
 			Mouse("MouseDoubleClick", MouseButtons.Left, Middle(first), 2);
 			Assert.EndsWith("main.cpp", hp.Host.EditorFile);
 			Assert.Equal(5, hp.Host.EditorLine);
 
+			// Dragging the slider's handle follows the nodes under it.
 			ResultProcessor rp = proc.resultProcessor;
+			Rectangle grip = rp.GetSliderhandleRect();
+			Mouse("MouseDown", MouseButtons.Left, new Point(grip.X + 4, grip.Y + 4));
+			Assert.True(rp.sliderInDrag);
+			ProcessedResultNode last = (ProcessedResultNode)main.childNodes[main.childNodes.Count - 2];
+			Mouse("MouseMove", MouseButtons.Left, Middle(last));
+			Assert.Equal(Middle(last).X, main.sliderPos);
+			Assert.Equal(7, hp.Host.EditorLine);
+			Mouse("MouseUp", MouseButtons.Left, Middle(last));
+			Assert.False(rp.sliderInDrag);
+
+			main.sliderPos = first.Rect.Left + 1;
 			rp.selectedNode = main;
 			Rectangle handle = rp.GetSliderhandleRect();
 			Mouse("MouseMove", MouseButtons.None, new Point(handle.X + 4, handle.Y + 4));
@@ -134,6 +147,13 @@ namespace Lantero.DebugAssist.Tests
 			Assert.Equal(new[] { "In the scope of this trace, this execution point overlaps with 1 thread(s): 200" }, d.Messages.ToArray());
 			Assert.True(proc.resultProcessor.relationChartVisible);
 			Assert.NotEmpty(proc.resultProcessor.chartEnds);
+			Mouse("MouseDown", MouseButtons.Right, Middle(call));
+			Ui.Run(() =>
+			{
+				hp.Control.Field<ContextMenuStrip>("ctMenuStripMain").Close();
+				hp.Control.Field<ToolStripMenuItem>("hideRelationChartToolStripMenuItem").PerformClick();
+			});
+			Assert.False(proc.resultProcessor.relationChartVisible);
 
 			string calls = null;
 			Ui.Run(() =>
