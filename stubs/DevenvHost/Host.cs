@@ -225,6 +225,9 @@ namespace DevenvHost
 					MenuCommand cmd = MenuCommands.FindCommand(new CommandID(CommandSet, id));
 					if (cmd != null && cmd.Enabled)
 						cmd.Invoke();
+					// Mono leaves the other windows disabled when a modal dialog ends by hiding
+					// (as the trace scope dialog does); no dialog of the command is open now.
+					MainWindow.Enabled = true;
 				};
 				daMenu.DropDownItems.Add(item);
 			}
