@@ -50,6 +50,17 @@ namespace Lantero.DebugAssist.Tests
 			Assert.Equal("True True CPU_32", Describe(NativeWrapper.GetRuntimeModulePath()));
 		}
 
+		[Fact]
+		public void DebugEventsHaveTheirNativeLayout()
+		{
+			Assert.Equal(12, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(DebugEvent32), "union"));
+			Assert.Equal(16, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(DebugEvent64), "union"));
+			int pointer = IntPtr.Size;
+			Assert.Equal(8 + pointer, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(EXCEPTION_RECORD), "ExceptionAddress"));
+			Assert.Equal(5 * pointer + 8, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(CREATE_PROCESS_DEBUG_INFO), "lpStartAddress"));
+			Assert.Equal(pointer, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(LOAD_DLL_DEBUG_INFO), "lpBaseOfDll"));
+		}
+
 		private static List<string> Disassemble(byte[] code, uint ip)
 		{
 			List<string> text = new List<string>();
