@@ -45,6 +45,11 @@ namespace MultiStateTreeView
 
 		public CheckState GetChecked(TreeNode node)
 		{
+			return StateOf(node);
+		}
+
+		private static CheckState StateOf(TreeNode node)
+		{
 			return node.ImageIndex < 0 ? CheckState.Unchecked : (CheckState)node.ImageIndex;
 		}
 
@@ -72,7 +77,7 @@ namespace MultiStateTreeView
 			CheckState first = CheckState.Unchecked;
 			for (int i = 0; i < parent.Nodes.Count; i++)
 			{
-				CheckState s = parent.Nodes[i].ImageIndex < 0 ? CheckState.Unchecked : (CheckState)parent.Nodes[i].ImageIndex;
+				CheckState s = StateOf(parent.Nodes[i]);
 				if (i == 0)
 					first = s;
 				else if (s != first)
