@@ -133,8 +133,12 @@ namespace Lantero.DebugAssist.Tests
 
 		private static void WaitFor(Func<bool> condition)
 		{
+			// The UI thread keeps handling its messages meanwhile, so its dialog drivers answer.
 			for (int i = 0; i < 200 && !condition(); i++)
+			{
+				Ui.Run(Application.DoEvents);
 				Thread.Sleep(25);
+			}
 			Assert.True(condition());
 		}
 
@@ -153,7 +157,7 @@ namespace Lantero.DebugAssist.Tests
 			Dialogs start = null;
 			Ui.Run(() => start = new Dialogs(f => f.Find<Button>("btnOK").PerformClick()));
 			hp.Invoke(288, f => f.Find<Button>("btnOK").PerformClick());
-			WaitFor(() => proc.msgBuffer.Contains("Create process failed"));
+			WaitFor(() => start.Messages.Count == 1);      // the worker thread's message box was answered
 			Assert.Contains("Loading debug infomation for all selected modules...", proc.msgBuffer);
 			Assert.Contains("Error: Create process failed.", proc.msgBuffer);
 			Ui.Run(() => start.Dispose());

@@ -53,6 +53,10 @@ namespace Lantero.DebugAssist.Tests
 		{
 			foreach (Action<Form> a in answers)
 				handlers.Enqueue(a);
+			// Windows already showing belong to an earlier driver; a hidden one may be shown again.
+			foreach (Form f in OpenForms())
+				if (f.Visible)
+					seen.Add(f);
 			timer.Interval = 30;
 			timer.Tick += delegate { Answer(); };
 			timer.Start();
