@@ -64,8 +64,6 @@ namespace DiaTypeLib
 
 	public class DiaSourceClass
 	{
-		private IDiaSession session;
-
 		public void loadDataForExe(string executable, string searchPath, object pCallback)
 		{
 			throw new COMException("No debug interface access (msdia80.dll) exists on this machine: debug data of " + executable + " cannot be read.", unchecked((int)0x80040154));
@@ -73,7 +71,7 @@ namespace DiaTypeLib
 
 		public void openSession(out IDiaSession ppSession)
 		{
-			ppSession = session;
+			ppSession = null;
 		}
 	}
 }
