@@ -37,6 +37,17 @@ namespace MultiStateTreeView
 			return bmp;
 		}
 
+		/// <summary>
+		/// A node without an image of its own is drawn with the tree's image, and StateOf reads it
+		/// as Unchecked, so the tree's image is always the unchecked box, whatever the designer set.
+		/// </summary>
+		protected override void OnHandleCreated(System.EventArgs e)
+		{
+			ImageIndex = (int)CheckState.Unchecked;
+			SelectedImageIndex = (int)CheckState.Unchecked;
+			base.OnHandleCreated(e);
+		}
+
 		public void SetChecked(TreeNode node, CheckState state)
 		{
 			node.ImageIndex = (int)state;

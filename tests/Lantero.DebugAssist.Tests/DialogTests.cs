@@ -102,14 +102,17 @@ namespace Lantero.DebugAssist.Tests
 				addVirtual.Tag = module;
 				addVirtual.PerformClick();  // cancelled
 				addVirtual.PerformClick();  // Helpers
-				extra = new[] { tree.Nodes[1].Text, module.Text, module.Nodes.Count.ToString(), module.Nodes[0].Text };
+				// The new node has no image of its own: it reads and is drawn unchecked, as its entry starts.
+				TreeNode helpers = module.Nodes[0];
+				int drawn = helpers.ImageIndex < 0 ? tree.ImageIndex : helpers.ImageIndex;
+				extra = new[] { tree.Nodes[1].Text, module.Text, module.Nodes.Count.ToString(), helpers.Text, tree.GetChecked(helpers) + " " + drawn };
 				Click(f, "btnOK");
 			},
 			f => Click(f, "btnCancel"),
 			f => { f.Find<TextBox>("txtModFile").Text = "/opt/trace/tracer.dll"; Click(f, "btnOK"); },
 			f => { f.Find<TextBox>("txtName").Text = "Ignored"; Click(f, "btnCancel"); },
 			f => { f.Find<TextBox>("txtName").Text = "Helpers"; Click(f, "btnOK"); });
-			Assert.Equal(new[] { "Extra Modules", "tracer(module)", "1", "Helpers" }, extra);
+			Assert.Equal(new[] { "Extra Modules", "tracer(module)", "1", "Helpers", "Unchecked " + (int)MultiStateTreeView.CheckState.Unchecked }, extra);
 			ProjectEntry tracer = (ProjectEntry)hp.Control.Field<DAProcess>("daProcess").extraModuleList.ChildrenHash["tracer"];
 			Assert.Equal("/opt/trace/tracer.dll", tracer.ModuleFile);
 			Assert.Equal(DAProjectEntryType.dfUserDefinedModule, ((ProjectEntry)tracer.ChildrenHash["Helpers"]).Type);
