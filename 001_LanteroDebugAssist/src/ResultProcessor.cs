@@ -425,8 +425,10 @@ namespace Lantero.DebugAssist
 			for (ProcessedResultNode n = node; n != null; n = n.parentNode)
 			{
 				string name = "";
-				if (n.nodeType == ProcessedResultNodeType.FunctionNode && n.resultData != null && n.resultData.lineDebugInfo.funcInfo != null)
-					name = n.resultData.lineDebugInfo.funcInfo.Name;
+				// A function node holds the calling line; the function it names runs its first child.
+				if (n.nodeType == ProcessedResultNodeType.FunctionNode && n.childNodes.Count > 0
+					&& ((ProcessedResultNode)n.childNodes[0]).resultData.lineDebugInfo.funcInfo != null)
+					name = ((ProcessedResultNode)n.childNodes[0]).resultData.lineDebugInfo.funcInfo.Name;
 				list.Insert(0, name);
 			}
 		}

@@ -14,7 +14,7 @@ namespace Lantero.DebugAssist.Tests
 	{
 		/// <summary>
 		/// Two threads: thread 100 runs main, which calls Sum, whose lines 7-8 loop twice; thread
-		/// 200 runs Sum while thread 100 is inside it.
+		/// 200 runs main, which calls RunWorkers, which calls Sum, while thread 100 is inside Sum.
 		/// </summary>
 		public static Hashtable MakeTrace(string solutionDir)
 		{
@@ -22,11 +22,13 @@ namespace Lantero.DebugAssist.Tests
 			FileDebugInfo workerFile = new FileDebugInfo { Name = Path.Combine(solutionDir, "worker.cpp") };
 			FuncDebugInfo main = new FuncDebugInfo { Name = "main", fileInfo = mainFile };
 			FuncDebugInfo sum = new FuncDebugInfo { Name = "Sum", fileInfo = workerFile };
+			FuncDebugInfo runWorkers = new FuncDebugInfo { Name = "RunWorkers", fileInfo = workerFile };
 			Hashtable result = new Hashtable();
 			result[100] = Points(new object[] {
 				1000, main, 5, 1,  1100, main, 6, 0,  1200, sum, 5, 1,  1300, sum, 7, 0,  1400, sum, 8, 0,
 				1500, sum, 7, 0,  1600, sum, 8, 0,  1700, sum, 9, 2,  1800, main, 7, 0,  1900, main, 8, 2 });
-			result[200] = Points(new object[] { 1250, sum, 5, 1,  1350, sum, 9, 2 });
+			result[200] = Points(new object[] { 1210, main, 5, 1,  1220, main, 6, 0,  1230, runWorkers, 12, 1,  1240, runWorkers, 13, 0,
+				1250, sum, 5, 1,  1350, sum, 9, 2,  1360, runWorkers, 14, 2,  1370, main, 7, 0,  1380, main, 8, 2 });
 			return result;
 		}
 
@@ -143,7 +145,7 @@ namespace Lantero.DebugAssist.Tests
 			using (FileStream fs = File.OpenRead(saved))
 				back = (Hashtable)new BinaryFormatter().Deserialize(fs);
 			Assert.Equal(10, ((ArrayList)back[100]).Count);
-			ResultPoint first = (ResultPoint)((ArrayList)back[200])[0];
+			ResultPoint first = (ResultPoint)((ArrayList)back[200])[4];
 			Assert.Equal("Sum", first.lineDebugInfo.funcInfo.Name);
 			Assert.EndsWith("worker.cpp", first.lineDebugInfo.funcInfo.fileInfo.Name);
 		}

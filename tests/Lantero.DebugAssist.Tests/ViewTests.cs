@@ -79,6 +79,17 @@ namespace Lantero.DebugAssist.Tests
 			Mouse("MouseClick", MouseButtons.Left, Middle(call));   // a second click closes it
 			Assert.Equal(2, t.openNodeList.Count);
 			Assert.Equal(-1, main.iOpenFunc);
+
+			// Three calls deep, the parents are named after the functions they run.
+			ProcessedResultNode main200 = (ProcessedResultNode)Thread(200).processedResults.childNodes[0];
+			Mouse("MouseClick", MouseButtons.Left, Middle(main200));
+			ProcessedResultNode runWorkers = (ProcessedResultNode)main200.childNodes[1];
+			Mouse("MouseClick", MouseButtons.Left, Middle(runWorkers));
+			ProcessedResultNode sum = (ProcessedResultNode)runWorkers.childNodes[1];
+			Mouse("MouseClick", MouseButtons.Left, Middle(sum));
+			Mouse("MouseMove", MouseButtons.None, Middle((ProcessedResultNode)sum.childNodes[0]));
+			Assert.Equal("Sum", header.funcName);
+			Assert.Equal("\nmain -> \nRunWorkers -> ", header.Parents);
 		}
 
 		[Fact]
