@@ -228,7 +228,8 @@ namespace Lantero.DebugAssist
 		}
 
 		/// <summary>
-		/// Patches every line of each loaded module that has debug info and is not instrumented yet.
+		/// Patches the lines its function holds, of each loaded module that has debug info and is not
+		/// instrumented yet.
 		/// </summary>
 		public static void TryDoInstrumentation(DAProcess daProcess)
 		{
@@ -245,8 +246,11 @@ namespace Lantero.DebugAssist
 					if (!((string)entry.Key).StartsWith(prefix))
 						continue;
 					LineDebugInfo line = (LineDebugInfo)entry.Value;
-					byte boundary = 0;
 					ArrayList lines = line.funcInfo.Lines;
+					// With funcOnly, a line its function no longer holds is not traced.
+					if (!lines.Contains(line))
+						continue;
+					byte boundary = 0;
 					if (lines.Count > 0 && lines[0] == line)
 						boundary |= 1;
 					if (lines.Count > 0 && lines[lines.Count - 1] == line)
