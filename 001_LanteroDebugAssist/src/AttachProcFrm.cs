@@ -12,7 +12,6 @@ namespace Lantero.DebugAssist
     public class AttachProcFrm : Form
     {
         private System.Windows.Forms.ListBox lstProcesses;
-        private System.Windows.Forms.Button btnRefresh;
         private System.Windows.Forms.Button btnOK;
         private System.Windows.Forms.Button btnCancel;
 
@@ -31,7 +30,6 @@ namespace Lantero.DebugAssist
         private void InitializeComponent()
         {
             this.lstProcesses = new System.Windows.Forms.ListBox();
-            this.btnRefresh = new System.Windows.Forms.Button();
             this.btnOK = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -42,14 +40,6 @@ namespace Lantero.DebugAssist
             this.lstProcesses.Name = "lstProcesses";
             this.lstProcesses.Size = new System.Drawing.Size(360, 264);
             this.lstProcesses.DoubleClick += new System.EventHandler(this.btnOK_Click);
-            // 
-            // btnRefresh
-            // 
-            this.btnRefresh.Location = new System.Drawing.Point(12, 286);
-            this.btnRefresh.Name = "btnRefresh";
-            this.btnRefresh.Size = new System.Drawing.Size(76, 22);
-            this.btnRefresh.Text = "Refresh";
-            this.btnRefresh.Click += new System.EventHandler(this.btnRefresh_Click);
             // 
             // btnOK
             // 
@@ -73,7 +63,6 @@ namespace Lantero.DebugAssist
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(384, 320);
             this.Controls.Add(this.lstProcesses);
-            this.Controls.Add(this.btnRefresh);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -88,23 +77,23 @@ namespace Lantero.DebugAssist
 
         private void FillProcessList()
         {
-            procList.Clear();
             foreach (Process p in Process.GetProcesses())
             {
                 ProcItem item = new ProcItem();
                 item.procId = p.Id.ToString();
-                item.procName = p.ProcessName;
+                try
+                {
+                    item.procName = p.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    continue; // it exited while the list was made
+                }
                 procList.Add(item);
             }
             procList.Sort();
-            lstProcesses.Items.Clear();
             foreach (ProcItem item in procList)
                 lstProcesses.Items.Add(item.procName + " (" + item.procId + ")");
-        }
-
-        private void btnRefresh_Click(object sender, EventArgs e)
-        {
-            FillProcessList();
         }
 
         private void btnOK_Click(object sender, EventArgs e)
