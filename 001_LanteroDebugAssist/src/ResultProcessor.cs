@@ -244,7 +244,7 @@ namespace Lantero.DebugAssist
 			{
 				ThreadItem tItem = (ThreadItem)daProcess.threadList[i];
 				g.DrawRectangle(i == hoveredThread ? Pens.Gray : Pens.Gainsboro, tItem.threadRect);
-				g.DrawString("Thread " + tItem.threadId + " (" + tItem.resultList.Count + " points)", titleFont, Brushes.DimGray, tItem.threadRect.X + 2, tItem.threadRect.Y + 2);
+				g.DrawString("Thread " + tItem.threadId, titleFont, Brushes.DimGray, tItem.threadRect.X + 2, tItem.threadRect.Y + 2);
 				foreach (ProcessedResultNode node in tItem.openNodeList)
 				{
 					g.FillRectangle(Brushes.White, node.expRect);

@@ -9,7 +9,6 @@ namespace Lantero.DebugAssist.CustomUI
     /// </summary>
     public class ActivationFrm : Form
     {
-        private System.Windows.Forms.Label lblEdition;
         private System.Windows.Forms.Label lblName;
         private System.Windows.Forms.TextBox txtName;
         private System.Windows.Forms.Label lblProductId;
@@ -20,14 +19,11 @@ namespace Lantero.DebugAssist.CustomUI
         public ActivationFrm()
         {
             InitializeComponent();
-            lblEdition.Text = "Debug Assistant " + Licensing.GetProductEditionString() + " Edition " + Licensing.GetVersionString()
-                + " (" + Licensing.GetProductStateString() + ")";
         }
 
         #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            this.lblEdition = new System.Windows.Forms.Label();
             this.lblName = new System.Windows.Forms.Label();
             this.txtName = new System.Windows.Forms.TextBox();
             this.lblProductId = new System.Windows.Forms.Label();
@@ -36,41 +32,35 @@ namespace Lantero.DebugAssist.CustomUI
             this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
-            // lblEdition
-            // 
-            this.lblEdition.Location = new System.Drawing.Point(12, 10);
-            this.lblEdition.Name = "lblEdition";
-            this.lblEdition.Size = new System.Drawing.Size(380, 16);
-            // 
             // lblName
             // 
             this.lblName.AutoSize = true;
-            this.lblName.Location = new System.Drawing.Point(12, 40);
+            this.lblName.Location = new System.Drawing.Point(12, 15);
             this.lblName.Name = "lblName";
             this.lblName.Text = "Name:";
             // 
             // txtName
             // 
-            this.txtName.Location = new System.Drawing.Point(100, 37);
+            this.txtName.Location = new System.Drawing.Point(100, 12);
             this.txtName.Name = "txtName";
             this.txtName.Size = new System.Drawing.Size(292, 20);
             // 
             // lblProductId
             // 
             this.lblProductId.AutoSize = true;
-            this.lblProductId.Location = new System.Drawing.Point(12, 70);
+            this.lblProductId.Location = new System.Drawing.Point(12, 45);
             this.lblProductId.Name = "lblProductId";
             this.lblProductId.Text = "Product ID:";
             // 
             // txtProductId
             // 
-            this.txtProductId.Location = new System.Drawing.Point(100, 67);
+            this.txtProductId.Location = new System.Drawing.Point(100, 42);
             this.txtProductId.Name = "txtProductId";
             this.txtProductId.Size = new System.Drawing.Size(292, 20);
             // 
             // btnOK
             // 
-            this.btnOK.Location = new System.Drawing.Point(232, 100);
+            this.btnOK.Location = new System.Drawing.Point(232, 75);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(76, 22);
             this.btnOK.Text = "Register";
@@ -79,7 +69,7 @@ namespace Lantero.DebugAssist.CustomUI
             // btnCancel
             // 
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnCancel.Location = new System.Drawing.Point(316, 100);
+            this.btnCancel.Location = new System.Drawing.Point(316, 75);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(76, 22);
             this.btnCancel.Text = "Cancel";
@@ -88,8 +78,7 @@ namespace Lantero.DebugAssist.CustomUI
             // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(404, 134);
-            this.Controls.Add(this.lblEdition);
+            this.ClientSize = new System.Drawing.Size(404, 109);
             this.Controls.Add(this.lblName);
             this.Controls.Add(this.txtName);
             this.Controls.Add(this.lblProductId);
