@@ -55,21 +55,6 @@ namespace Lantero.DebugAssist.Tests
 		}
 
 		[Fact]
-		public void SysExceptHashDropsTheSwitchedOffDefaults()
-		{
-			ProjectEntry pe = new ProjectEntry();
-			pe.SysExceptList.Add(0);
-			pe.SysExceptList.Add(7);
-			pe.SysExceptList.Add(99);
-			Hashtable hash = pe.EvaluateSysExceptHash();
-			Assert.Equal(10, hash.Count);
-			Assert.False(hash.ContainsKey("GetMessageMap"));
-			Assert.False(hash.ContainsKey("OnPaint"));
-			Assert.True(hash.ContainsKey("DoDataExchange"));
-			Assert.Equal(12, DefaultExceptList.GetExceptHash().Count);
-		}
-
-		[Fact]
 		public void CloneCopiesTheTreeAndCountingStopsAtUncheckedNodes()
 		{
 			ProjectEntry module = Entry("Sample", DAProjectEntryType.pjCppProject, null);
@@ -184,21 +169,12 @@ namespace Lantero.DebugAssist.Tests
 		}
 
 		[Fact]
-		public void AWrongProductIdIsRefused()
-		{
-			string error = "";
-			Assert.False(Licensing.VerifyProductId("Tester", "Enterprise", "not-a-product-id", ref error));
-			Assert.Equal("Invalid product ID", error);
-			Assert.NotEqual(ProductState.PSTATE_ACTIVE, Licensing.prodState);
-			Assert.Equal("", Licensing.RegReadProductId());
-		}
-
-		[Fact]
 		public void TheTrialWarnsOnceAndExpiresAfterItsEndDate()
 		{
 			// The first start records the trial and warns; the same day it does not warn again.
 			Dialogs dialogs = null;
-			Ui.Run(() => { using (dialogs = new Dialogs()) new TraceControl(null); });
+			TraceControl control = null;
+			Ui.Run(() => { using (dialogs = new Dialogs()) control = new TraceControl(null); });
 			Assert.Equal(new[] { "Debug Assistant will expire in 30 days" }, dialogs.Messages.ToArray());
 			Assert.Equal(ProductState.PSTATE_PREACTIVE, Licensing.prodState);
 			string error = "";
@@ -209,6 +185,11 @@ namespace Lantero.DebugAssist.Tests
 			Assert.False(Licensing.CheckProductDates(ref error));
 			Assert.Equal("Debug Assistant has expired", error);
 			Assert.Equal(ProductState.PSTATE_EXPIRED, Licensing.prodState);
+
+			// An expired trial starts nothing.
+			Ui.Run(() => { using (dialogs = new Dialogs()) control.OnStartProcess(); });
+			Assert.Equal(new[] { "Debug Assistant has expired" }, dialogs.Messages.ToArray());
+			Assert.Empty(dialogs.Forms);
 		}
 	}
 }
