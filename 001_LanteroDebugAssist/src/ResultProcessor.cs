@@ -219,16 +219,25 @@ namespace Lantero.DebugAssist
 			}
 		}
 
+		/// <summary>
+		/// The function a function node calls: the node holds the calling line, and the function
+		/// it calls runs its first child. Null when there is none.
+		/// </summary>
+		private static FuncDebugInfo CalledFunc(ProcessedResultNode node)
+		{
+			return node.childNodes.Count > 0 ? ((ProcessedResultNode)node.childNodes[0]).resultData.lineDebugInfo.funcInfo : null;
+		}
+
 		private static string NodeLabel(ProcessedResultNode node)
 		{
 			if (node.resultData == null || node.resultData.lineDebugInfo == null)
 				return "";
 			LineDebugInfo line = node.resultData.lineDebugInfo;
-			// A function box is named after the function it runs: that of its first line.
+			// A function box is named after the function it runs.
 			if (node.nodeType == ProcessedResultNodeType.FunctionNode)
 			{
-				ProcessedResultNode first = node.childNodes.Count > 0 ? (ProcessedResultNode)node.childNodes[0] : node;
-				return first.resultData.lineDebugInfo.funcInfo != null ? first.resultData.lineDebugInfo.funcInfo.Name : "";
+				FuncDebugInfo func = node.childNodes.Count > 0 ? CalledFunc(node) : line.funcInfo;
+				return func != null ? func.Name : "";
 			}
 			if (node.nodeType == ProcessedResultNodeType.LoopHeadNode)
 				return "Loop Ln" + line.lineNumber;
@@ -356,7 +365,7 @@ namespace Lantero.DebugAssist
 				{
 					iThread = i;
 					curNode = selectedNode;
-					iNode = ChildAtX(selectedNode, x - contentCtrl.AutoScrollPosition.X, -1);
+					iNode = ChildAtX(selectedNode, PageToWorld(new Point(x, 0)).X, -1);
 					return;
 				}
 			}
@@ -424,12 +433,8 @@ namespace Lantero.DebugAssist
 		{
 			for (ProcessedResultNode n = node; n != null; n = n.parentNode)
 			{
-				string name = "";
-				// A function node holds the calling line; the function it names runs its first child.
-				if (n.nodeType == ProcessedResultNodeType.FunctionNode && n.childNodes.Count > 0
-					&& ((ProcessedResultNode)n.childNodes[0]).resultData.lineDebugInfo.funcInfo != null)
-					name = ((ProcessedResultNode)n.childNodes[0]).resultData.lineDebugInfo.funcInfo.Name;
-				list.Insert(0, name);
+				FuncDebugInfo func = n.nodeType == ProcessedResultNodeType.FunctionNode ? CalledFunc(n) : null;
+				list.Insert(0, func != null ? func.Name : "");
 			}
 		}
 
@@ -498,11 +503,9 @@ namespace Lantero.DebugAssist
 		{
 			foreach (ProcessedResultNode child in node.childNodes)
 			{
-				// A function node holds the calling line; the function it calls runs its first child.
-				if (child.nodeType == ProcessedResultNodeType.FunctionNode && child.childNodes.Count > 0
-					&& ((ProcessedResultNode)child.childNodes[0]).resultData.lineDebugInfo.funcInfo != null)
+				FuncDebugInfo func = child.nodeType == ProcessedResultNodeType.FunctionNode ? CalledFunc(child) : null;
+				if (func != null)
 				{
-					FuncDebugInfo func = ((ProcessedResultNode)child.childNodes[0]).resultData.lineDebugInfo.funcInfo;
 					string file = func.fileInfo != null ? func.fileInfo.Name : "";
 					CallListFileItem item = (CallListFileItem)files[file];
 					if (item == null)
