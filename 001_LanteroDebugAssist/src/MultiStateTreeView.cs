@@ -38,7 +38,7 @@ namespace MultiStateTreeView
 		}
 
 		/// <summary>
-		/// A node without an image of its own is drawn with the tree's image, and StateOf reads it
+		/// A node without an image of its own is drawn with the tree's image, and GetChecked reads it
 		/// as Unchecked, so the tree's image is always the unchecked box, whatever the designer set.
 		/// </summary>
 		protected override void OnHandleCreated(System.EventArgs e)
@@ -55,11 +55,6 @@ namespace MultiStateTreeView
 		}
 
 		public CheckState GetChecked(TreeNode node)
-		{
-			return StateOf(node);
-		}
-
-		private static CheckState StateOf(TreeNode node)
 		{
 			return node.ImageIndex < 0 ? CheckState.Unchecked : (CheckState)node.ImageIndex;
 		}
@@ -83,12 +78,12 @@ namespace MultiStateTreeView
 				SetSubtree(child, state);
 		}
 
-		private static CheckState StateOfChildren(TreeNode parent)
+		private CheckState StateOfChildren(TreeNode parent)
 		{
 			CheckState first = CheckState.Unchecked;
 			for (int i = 0; i < parent.Nodes.Count; i++)
 			{
-				CheckState s = StateOf(parent.Nodes[i]);
+				CheckState s = GetChecked(parent.Nodes[i]);
 				if (i == 0)
 					first = s;
 				else if (s != first)
