@@ -3,7 +3,8 @@
  * Lantero.DebugAssist.dll.config (see README).
  *
  * What can run here does the real work: anonymous pipes (CreatePipe, ReadFile, WriteFile,
- * CloseHandle) on POSIX pipes, events (CreateEvent, SetEvent) in this process, a named pipe
+ * CloseHandle) on POSIX pipes, event handles (CreateEvent, SetEvent: only the traced process
+ * waits on the event, and none runs here), a named pipe
  * (CreateNamedPipe, ConnectNamedPipe) as a FIFO in /tmp that a local client opens for writing as
  * the runtime module would, and QueryPerformanceCounter/Frequency on the monotonic clock.
  * Starting, attaching to and debugging Windows processes cannot happen here: those calls fail
@@ -38,7 +39,7 @@ enum kind { FREE, PIPE_READ, PIPE_WRITE, EVENT, NAMED_PIPE };
 struct object {
 	enum kind kind;
 	int fd;
-	int signaled, manual_reset, connected;
+	int connected;
 	char name[256];
 };
 
@@ -159,15 +160,7 @@ BOOL WriteFile(HANDLE h, const void *buffer, DWORD count, DWORD *written, void *
 
 HANDLE CreateEvent(void *attributes, BOOL manual_reset, BOOL initial_state, const char *name)
 {
-	HANDLE h = new_handle(EVENT, -1);
-	struct object *o = get(h);
-	if (!o)
-		return NULL;
-	o->manual_reset = manual_reset;
-	o->signaled = initial_state;
-	if (name)
-		snprintf(o->name, sizeof o->name, "%s", name);
-	return h;
+	return new_handle(EVENT, -1);
 }
 
 BOOL SetEvent(HANDLE h)
@@ -175,10 +168,6 @@ BOOL SetEvent(HANDLE h)
 	struct object *o = get(h);
 	if (!o || o->kind != EVENT)
 		return fail(ERROR_INVALID_HANDLE);
-	pthread_mutex_lock(&lock);
-	o->signaled = 1;
-	pthread_cond_broadcast(&changed);
-	pthread_mutex_unlock(&lock);
 	return 1;
 }
 
