@@ -67,17 +67,10 @@ namespace Lantero.DebugAssist
 		STATUS_BREAKPOINT = 0x80000003
 	}
 
+	/// <summary>OpenProcess's access mask; its one caller casts the mask it needs.</summary>
 	[Flags]
 	public enum ProcessAccessFlags : uint
 	{
-		Terminate = 0x0001,
-		CreateThread = 0x0002,
-		VMOperation = 0x0008,
-		VMRead = 0x0010,
-		VMWrite = 0x0020,
-		QueryInformation = 0x0400,
-		Synchronize = 0x00100000,
-		All = 0x001F0FFF
 	}
 
 	[StructLayout(LayoutKind.Sequential)]

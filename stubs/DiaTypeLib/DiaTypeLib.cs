@@ -8,9 +8,6 @@ namespace DiaTypeLib
 {
 	public enum SymTagEnum
 	{
-		SymTagNull = 0,
-		SymTagExe = 1,
-		SymTagCompiland = 2,
 		SymTagFunction = 5
 	}
 

@@ -27,7 +27,7 @@ namespace Microsoft.VisualStudio
 
 namespace Microsoft.VisualStudio.Shell
 {
-	public enum VsDockStyle { none = 0, MDI = 1, Float = 2, Linked = 4, Tabbed = 8, AlwaysFloat = 16 }
+	public enum VsDockStyle { Tabbed = 8 }
 
 	/// <summary>What a host offers so that tool windows get a frame (IVsWindowFrame) to be shown in.</summary>
 	public interface IToolWindowHost
@@ -167,13 +167,7 @@ namespace Microsoft.VisualStudio.Shell
 	{
 		public InstalledProductRegistrationAttribute(bool useInterface, string productName, string productDetails, string productId)
 		{
-			ProductName = productName;
-			ProductDetails = productDetails;
-			ProductId = productId;
 		}
-		public string ProductName { get; private set; }
-		public string ProductDetails { get; private set; }
-		public string ProductId { get; private set; }
 		public int IconResourceID { get; set; }
 	}
 
@@ -182,9 +176,7 @@ namespace Microsoft.VisualStudio.Shell
 	{
 		public ProvideLoadKeyAttribute(string minimumEdition, string productVersion, string productName, string companyName, short resourceId)
 		{
-			ProductName = productName;
 		}
-		public string ProductName { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -192,9 +184,7 @@ namespace Microsoft.VisualStudio.Shell
 	{
 		public ProvideToolWindowAttribute(Type toolType)
 		{
-			ToolType = toolType;
 		}
-		public Type ToolType { get; private set; }
 		public VsDockStyle Style { get; set; }
 		public string Window { get; set; }
 	}
@@ -204,11 +194,7 @@ namespace Microsoft.VisualStudio.Shell
 	{
 		public ProvideMenuResourceAttribute(short resourceID, int version)
 		{
-			ResourceID = resourceID;
-			Version = version;
 		}
-		public short ResourceID { get; private set; }
-		public int Version { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -216,8 +202,6 @@ namespace Microsoft.VisualStudio.Shell
 	{
 		public DefaultRegistryRootAttribute(string root)
 		{
-			Root = root;
 		}
-		public string Root { get; private set; }
 	}
 }
