@@ -1,6 +1,6 @@
 // Part of the devenv stand-in: reads a Visual Studio 2005 .sln and its .vcproj C++ projects (other
-// project files: their items with an Include attribute) and serves them as the EnvDTE and
-// VCProjectEngine objects the package reads.
+// projects: without items) and serves them as the EnvDTE and VCProjectEngine objects the package
+// reads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,13 +60,13 @@ namespace DevenvHost
 		private static Project CreateProject(string kind, string name, string path, string slnDir)
 		{
 			string prjDir = Path.GetDirectoryName(path);
-			XmlDocument doc = new XmlDocument();
-			doc.Load(path);
 			List<ProjectItem> items = new List<ProjectItem>();
 			string configName = "Debug";
 			object vcProject = null;
 			if (string.Equals(kind, CppProjectKind, StringComparison.OrdinalIgnoreCase))
 			{
+				XmlDocument doc = new XmlDocument();
+				doc.Load(path);
 				XmlNode files = doc.SelectSingleNode("/VisualStudioProject/Files");
 				if (files != null)
 					AddItems(items, files, prjDir);
@@ -81,15 +81,6 @@ namespace DevenvHost
 					{ "get_ProjectDirectory", a => WithSeparator(prjDir) },
 					{ "get_Configurations", a => Collection<IVCCollection>(configs, key => configs.Find(c => ((VCConfiguration)c).Name.StartsWith(key + "|") || ((VCConfiguration)c).Name == (string)key)) },
 				});
-			}
-			else
-			{
-				foreach (XmlElement e in doc.SelectNodes("//*[@Include]"))
-				{
-					string file = Path.Combine(prjDir, Normalize(e.GetAttribute("Include")));
-					if (File.Exists(file))
-						items.Add(CreateItem(Path.GetFileName(file), Constants.vsProjectItemKindPhysicalFile, file, new List<ProjectItem>()));
-				}
 			}
 			Configuration active = ComProxy.Create<Configuration>(new Members { { "get_ConfigurationName", a => configName } });
 			ConfigurationManager manager = ComProxy.Create<ConfigurationManager>(new Members { { "get_ActiveConfiguration", a => active } });
