@@ -119,8 +119,15 @@ namespace Lantero.DebugAssist
                 else
                 {
                     ds = new DiaSourceClass();
-					ds.loadDataForExe(mb.fullPath, null, null);
-                    ds.openSession(out sess);
+                    try
+                    {
+                        ds.loadDataForExe(mb.fullPath, mb.dbgAltFolder, null);
+                        ds.openSession(out sess);
+                    }
+                    catch (COMException)
+                    {
+                        return false;
+                    }
                     if (sess == null)
                     {
                         return false;

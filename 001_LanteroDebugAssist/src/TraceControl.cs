@@ -57,8 +57,8 @@ namespace Lantero.DebugAssist
 
 		private bool					nodeTip_visible = false;
 
-		private ArrayList				theTraceDataPool = new ArrayList();
-		private ArrayList				theTraceDataPoolTrap = new ArrayList();
+		private ArrayList				theTraceDataPool = ArrayList.Synchronized( new ArrayList() );
+		private ArrayList				theTraceDataPoolTrap = ArrayList.Synchronized( new ArrayList() );
 
 		private object					thisLock = new object();
 		
@@ -162,6 +162,8 @@ namespace Lantero.DebugAssist
 
 		public void AddResultPoint(int threadid, ResultPoint resp)
 		{
+			resp.time -= daProcess.lTraceBaseTime;
+
 			if(daProcess.threadResult.ContainsKey(threadid))
 			{
 				ArrayList resList = (ArrayList)daProcess.threadResult[threadid];
@@ -226,6 +228,8 @@ namespace Lantero.DebugAssist
 				if( resp == null )
 				{
 					System.Windows.Forms.MessageBox.Show( "Not enough memory to show trace results. Please purge results and start trace again" );
+					if( threadSuspend ) resultThread.Resume();
+					if( threadSuspend2 ) resultThread21.Resume();
 					return false;
 				}
 
@@ -294,6 +298,8 @@ namespace Lantero.DebugAssist
 					if( resp == null )
 					{
 						System.Windows.Forms.MessageBox.Show( "Not enough memory to show trace results. Please purge results and start trace again" );
+						if( threadSuspend ) resultThread.Resume();
+						if( threadSuspend2 ) resultThread21.Resume();
 						return false;
 					}
 
@@ -329,7 +335,7 @@ namespace Lantero.DebugAssist
 				nProcessedSteps += 1000;
 
 				msg = "DebugAssist: Retrieving trace point: " + nProcessedSteps.ToString() + "/" + nSteps.ToString() + "...";
-				statusBar.Progress(ref cookie, 1, msg, (uint)(nProcessedSteps/1000), nSteps);
+				statusBar.Progress(ref cookie, 1, msg, (uint)nProcessedSteps, nSteps);
 
 				theTraceDataPool.RemoveAt(0);
 			}			
@@ -383,13 +389,12 @@ namespace Lantero.DebugAssist
 				if( Win32API.ConnectNamedPipe( theNamedPipe, IntPtr.Zero) != true )
 				{
 					int ret = Marshal.GetLastWin32Error();
-					if( ret == 535 ) // 535 - pipe connected already.
+					if( ret != 535 ) // 535 - pipe connected already.
 					{
-						continue;
+						Win32API.CloseHandle( theNamedPipe );
+						theNamedPipe = IntPtr.Zero;
+						break;
 					}
-
-					Win32API.CloseHandle( theNamedPipe );
-					break;
 				}
 
 				// assume ERROR_PIPE_CONNECTED, which means client has connected. Continue processing.
@@ -419,6 +424,9 @@ namespace Lantero.DebugAssist
 					off += 4;
 
 					resultThread21.Start();							
+
+					// The client stays connected while its data is read; connect again only after that.
+					resultThread21.Join();
 				} 
 			}
 		}
@@ -436,8 +444,11 @@ namespace Lantero.DebugAssist
 				{
 					if( theTraceDataPool.Count > 2000 )
 					{
-						this.OnStopTrace();
-						resultProcessor.AddErrorMessageLine( "Too many trace point hits, trace is turned off. To turn on trace, you need to Purge Trace Result first!" );
+						if( traceOn )
+						{
+							this.OnStopTrace();
+							resultProcessor.AddErrorMessageLine( "Too many trace point hits, trace is turned off. To turn on trace, you need to Purge Trace Result first!" );
+						}
 					}
 					else 
 					{
@@ -564,6 +575,8 @@ namespace Lantero.DebugAssist
 			{
 				BinaryFormatter binfmt = new BinaryFormatter();
 				binfmt.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+
+				binfmt.Binder = new TraceDataBinder();
 
 				Hashtable newht = new Hashtable();
 				AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CommonUtil.CurrentDomain_AssemblyResolve);
@@ -864,13 +877,10 @@ namespace Lantero.DebugAssist
 			securityAttr = new SECURITY_ATTRIBUTES();
 			securityAttr.lpSecurityDescriptor = IntPtr.Zero;
 
-			// Initialize a security descriptor.
+			// Initialize a security descriptor whose DACL grants all access to the pipe's owner
+			// (OWNER RIGHTS, S-1-3-4), the user the traced process runs as, and to no one else.
 			System.Security.AccessControl.RawSecurityDescriptor rsd = new System.Security.AccessControl.RawSecurityDescriptor( 
-				System.Security.AccessControl.ControlFlags.DiscretionaryAclPresent,
-				null,
-				null,
-				null,
-				null );
+				"D:(A;;GA;;;S-1-3-4)" );
 
 			securityAttr.nLength				= Marshal.SizeOf( typeof(SECURITY_ATTRIBUTES) );
 			securityAttr.bInheritHandle			= 1;
@@ -896,6 +906,7 @@ namespace Lantero.DebugAssist
 				0,											// client time-out 
 				pinned_securityAttr.AddrOfPinnedObject() ); // pointer to security attributes 
 
+			pinned_securityAttr.Free();
 
 			Marshal.FreeHGlobal( securityAttr.lpSecurityDescriptor );
 			securityAttr.lpSecurityDescriptor = IntPtr.Zero;
@@ -1315,7 +1326,6 @@ namespace Lantero.DebugAssist
 					}
 
 					ResultPoint resp = (ResultPoint)tItem.resultList[j];
-					resp.time -= daProcess.lTraceBaseTime;
 
 					ProcessedResultNode resNode = new ProcessedResultNode();
 					resNode.Boundary = resp.fboundary;
@@ -1562,6 +1572,9 @@ namespace Lantero.DebugAssist
 			resultProcessor.Draw( theMemGraphics, e.ClipRectangle );
 
 			e.Graphics.DrawImage( theRenderBitmap, 0, 0 );
+
+			theMemGraphics.Dispose();
+			theRenderBitmap.Dispose();
 		}
 
 		private void panelContent_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -2252,6 +2265,28 @@ namespace Lantero.DebugAssist
 				{
 					components.Dispose();
 				}
+
+				mainFont.Dispose();
+				fileFont.Dispose();
+				funcFont.Dispose();
+
+				// The reader threads never end by themselves: they no longer keep the IDE running.
+				foreach( System.Threading.Thread t in new System.Threading.Thread[] { resultThread, resultThread20, resultThread21 } )
+				{
+					if( t != null && t.IsAlive )
+					{
+						t.IsBackground = true;
+						t.Abort();
+					}
+				}
+
+				foreach( IntPtr h in new IntPtr[] { theReadPipe, theWritePipe, theNamedPipe, theNamedEvent } )
+				{
+					if( h != IntPtr.Zero )
+					{
+						Win32API.CloseHandle( h );
+					}
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -2580,5 +2615,27 @@ namespace Lantero.DebugAssist
 		private System.Windows.Forms.Timer tmrPlay;
 
 		#endregion
+	}
+
+	/// <summary>
+	/// Lets a trace data file name only the types a saved trace holds: the thread table, its
+	/// point lists and this assembly's trace classes. Any other type ends the read.
+	/// </summary>
+	sealed class TraceDataBinder : System.Runtime.Serialization.SerializationBinder
+	{
+		public override Type BindToType( string assemblyName, string typeName )
+		{
+			if( typeName == typeof(Hashtable).FullName || typeName == typeof(ArrayList).FullName )
+			{
+				return Type.GetType( typeName );
+			}
+
+			Type type = typeof(TraceDataBinder).Assembly.GetType( typeName );
+			if( type == null )
+			{
+				throw new System.Runtime.Serialization.SerializationException( "Not trace data: " + typeName );
+			}
+			return type;
+		}
 	}
 }

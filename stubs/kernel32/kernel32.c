@@ -46,7 +46,6 @@ struct object {
 #define MAX_HANDLES 256
 static struct object objects[MAX_HANDLES];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
 
 static BOOL fail(int code) { errno = code; return 0; }
 
@@ -87,7 +86,6 @@ BOOL CloseHandle(HANDLE h)
 		unlink(o->name);
 	o->kind = FREE;
 	o->connected = 0;
-	pthread_cond_broadcast(&changed);
 	pthread_mutex_unlock(&lock);
 	return 1;
 }
@@ -131,7 +129,6 @@ BOOL ReadFile(HANDLE h, void *buffer, DWORD count, DWORD *read_count, void *over
 		close(o->fd);
 		o->fd = -1;
 		o->connected = 0;
-		pthread_cond_broadcast(&changed);
 		pthread_mutex_unlock(&lock);
 	}
 	return fail(ERROR_BROKEN_PIPE);
@@ -194,8 +191,8 @@ HANDLE CreateNamedPipe(const char *name, DWORD open_mode, DWORD pipe_mode, DWORD
 }
 
 /*
- * Waits for a client to open the FIFO. While a client is connected it waits for it to leave
- * and then answers ERROR_PIPE_CONNECTED, as Windows does for a pipe already connected.
+ * Waits for a client to open the FIFO. While a client is connected it answers
+ * ERROR_PIPE_CONNECTED at once, as Windows does for a pipe already connected.
  */
 BOOL ConnectNamedPipe(HANDLE h, void *overlapped)
 {
@@ -205,8 +202,6 @@ BOOL ConnectNamedPipe(HANDLE h, void *overlapped)
 		return fail(ERROR_INVALID_HANDLE);
 	pthread_mutex_lock(&lock);
 	if (o->connected) {
-		while (o->connected && o->kind == NAMED_PIPE)
-			pthread_cond_wait(&changed, &lock);
 		pthread_mutex_unlock(&lock);
 		return fail(ERROR_PIPE_CONNECTED);
 	}

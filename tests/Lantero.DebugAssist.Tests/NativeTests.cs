@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -131,6 +132,18 @@ namespace Lantero.DebugAssist.Tests
 			Assert.True(proc.GetTimeNow() > baseTime);
 		}
 
+		[Fact]
+		public void SourceLinesOfAModuleWithoutDebugDataAreNotFound()
+		{
+			HostedPackage hp = HostedPackage.Load();
+			DAProcess proc = hp.Control.Field<DAProcess>("daProcess");
+			proc.selectedModules["Sample"] = new ModuleDebugInfo { Name = "Sample", fullPath = "/nowhere/Sample.exe", dbgAltFolder = "/nowhere/pdb" };
+			string file, func;
+			int line;
+			Assert.False(proc.diaProcessor.GetSourceLineFromRVA("Sample", (IntPtr)0x1000, out file, out line, out func));
+			Assert.Equal(-1, line);
+		}
+
 		private static void WaitFor(Func<bool> condition)
 		{
 			// The UI thread keeps handling its messages meanwhile, so its dialog drivers answer.
@@ -188,6 +201,11 @@ namespace Lantero.DebugAssist.Tests
 			runtimePipe.Flush();
 			WaitFor(() => hp.Control.Field<System.Collections.ArrayList>("theTraceDataPool").Count == 1);
 			Assert.Equal(0x20000u, proc.RTLogFuncAddr);
+
+			// While the runtime stays connected, the pipe's threads wait instead of spinning.
+			TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+			Thread.Sleep(1000);
+			Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds, 0, 500);
 
 			hp.Invoke(384);
 			List<int> threads = new List<int>();

@@ -100,6 +100,16 @@ namespace Lantero.DebugAssist.Tests
 		public void OpenResultShowsFunctionAndLoopNodes()
 		{
 			HostedPackage hp = HostedPackage.Load();
+			// A file holding a type that no trace holds is not read.
+			Hashtable foreign = MakeTrace(hp.SolutionDir);
+			((ResultPoint)((ArrayList)foreign[100])[0]).lineDebugInfo.funcInfo.fileInfo.Functions["main"] = new Version(1, 0);
+			string foreignFile = Path.Combine(hp.SolutionDir, "foreign.dtd");
+			using (FileStream fs = new FileStream(foreignFile, FileMode.Create))
+				new BinaryFormatter().Serialize(fs, foreign);
+			hp.Invoke(528, FileDialog(foreignFile));
+			Assert.False(hp.Control.onOpenedData);
+			Assert.Empty(hp.Control.Field<DAProcess>("daProcess").threadList);
+
 			Dialogs d = hp.Invoke(528, FileDialog(WriteTrace(hp.SolutionDir)));
 			Assert.True(hp.Control.onOpenedData);
 			DAProcess proc = hp.Control.Field<DAProcess>("daProcess");
@@ -169,6 +179,15 @@ namespace Lantero.DebugAssist.Tests
 			Assert.Single(proc.threadList);
 			Assert.Equal(77, Thread(hp, 0).threadId);
 			Assert.Equal(ProcessedResultNodeType.FunctionNode, ((ProcessedResultNode)Thread(hp, 0).processedResults.childNodes[0]).nodeType);
+			// Times count from the trace's start, and showing newer records leaves earlier ones as they are.
+			ResultPoint first = (ResultPoint)Thread(hp, 0).resultList[0];
+			Assert.Equal(5000 - proc.lTraceBaseTime, first.time);
+			byte[] later = (byte[])record.Clone();
+			BitConverter.GetBytes(6000L).CopyTo(later, 4);
+			hp.Control.Field<ArrayList>("theTraceDataPoolTrap").Add(later);
+			hp.Invoke(384);
+			Assert.Equal(2, Thread(hp, 0).resultList.Count);
+			Assert.Equal(5000 - proc.lTraceBaseTime, first.time);
 
 			Dialogs purge = hp.Invoke(389);
 			Assert.Equal(new[] { "Trace result will be deleted permanently." }, purge.Messages.ToArray());
