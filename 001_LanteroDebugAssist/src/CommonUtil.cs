@@ -47,6 +47,7 @@ namespace Lantero.DebugAssist
                 RegistryKey	root = Registry.LocalMachine;
                 RegistryKey	childKey = root.OpenSubKey (strLocation + @"\InstalledProducts\DebugAssist");
                 strPackage = (string) childKey.GetValue ("Package");
+                childKey.Close ();
                 if (strPackage.Length == 0)
                 {
                     return	strInstallDir;
@@ -56,6 +57,7 @@ namespace Lantero.DebugAssist
                 // the assembly path.
                 RegistryKey	childKey2 = root.OpenSubKey (strLocation + @"\Packages\" + strPackage);
                 string	codeBase = (string) childKey2.GetValue ("CodeBase");
+                childKey2.Close ();
                 if (codeBase.Length == 0)
                 {
                     return	strInstallDir;
@@ -78,16 +80,21 @@ namespace Lantero.DebugAssist
 		{
 			try 
 			{
-				Assembly ret =	Assembly.Load(args.Name); 
-				if (ret != null)
-					return	ret;
+				// Only an assembly already loaded can answer: loading the name here would raise
+				// this event again.
+				string name = new AssemblyName(args.Name).Name;
+				foreach (Assembly ret in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					if (ret.GetName().Name == name)
+						return	ret;
+				}
 			}
 			catch 
 			{
 			}
 
-			// When the load fails, the executing assembly is returned in place of null.
-			return	Assembly.GetExecutingAssembly();
+			// No loaded assembly has that name, so the load fails as it would without this handler.
+			return	null;
 		}
 	}
 }
