@@ -177,7 +177,8 @@ namespace Lantero.DebugAssist
         {
             if (!CreateProcessInternal()) return;
             // The handle in basicInfo.hThread is only filled in by the create-process debug event
-            // inside MainEventLoop, so this resume runs after the event loop has returned.
+            // inside MainEventLoop, so this resume runs after the event loop has returned, when the
+            // exit event has closed and cleared it.
             Win32API.ResumeThread(basicInfo.hThread);
         }
         private void AttachProcessThreadFunc()
@@ -309,7 +310,7 @@ namespace Lantero.DebugAssist
                 if (baseEvent == null)
                     break;
                 this.HandleDebugEvent(baseEvent);
-                if (baseEvent.EventCode == NativeDebugEventCode.EXIT_PROCESS_DEBUG_EVENT)
+                if (baseEvent.EventCode == NativeDebugEventCode.EXIT_PROCESS_DEBUG_EVENT && baseEvent.ProcessId == basicInfo.dwProcessId)
                 {
                     this.runStatus = ProcessStatusType.Exited;
                     // Detaching before the exit event is continued makes the following
@@ -355,6 +356,13 @@ namespace Lantero.DebugAssist
         private void HandleCreateProcessDebugEvent(DADebugEvent Event)
         {
             Event.continueStatus = ContinueStatus.DBG_CONTINUE;
+            // A child process (traced with traceChild) keeps the main process's handles and modules.
+            if (Event.ProcessId != basicInfo.dwProcessId)
+            {
+                if (Event.m_union.CreateProcess.hFile != IntPtr.Zero && Event.m_union.CreateProcess.hFile != (IntPtr)(-1))
+                    Win32API.CloseHandle(Event.m_union.CreateProcess.hFile);
+                return;
+            }
             basicInfo.hProcess = Event.m_union.CreateProcess.hProcess;
             basicInfo.hThread = Event.m_union.CreateProcess.hThread;
             mainModule.baseAddr = Event.m_union.CreateProcess.lpBaseOfImage;
@@ -395,11 +403,15 @@ namespace Lantero.DebugAssist
         private void HandleExitProcessDebugEvent(DADebugEvent Event)
         {
             Event.continueStatus = ContinueStatus.DBG_CONTINUE;
+            if (Event.ProcessId != basicInfo.dwProcessId)
+                return;
             theControl.ProcessProcExit();
             try
             {
                 Win32API.CloseHandle(basicInfo.hThread);
                 Win32API.CloseHandle(basicInfo.hProcess);
+                basicInfo.hThread = IntPtr.Zero;
+                basicInfo.hProcess = IntPtr.Zero;
             }
             catch (Exception)
             { 
@@ -462,8 +474,8 @@ namespace Lantero.DebugAssist
             string szModuleName;
             if(!NativeWrapper.GetModuleNameInProcess(basicInfo.hProcess, Event.m_union.LoadDll.lpBaseOfDll, out szModuleName)) return;
             if(szModuleName.Length == 0) return;
-            // Modules are matched by plain file name, so two loaded DLLs with the same name would
-            // make Modules.Add throw.
+            // Modules are matched by plain file name; a DLL loaded again (after being freed)
+            // replaces its earlier entry.
             if(selectedModules.ContainsKey(szModuleName))
             {                
                 DAModule InstModule = new DAModule();
@@ -471,9 +483,9 @@ namespace Lantero.DebugAssist
                 InstModule.debugInfo = (ModuleDebugInfo)selectedModules[szModuleName];
                 InstModule.baseAddr = Event.m_union.LoadDll.lpBaseOfDll;
                 InstModule.hFile = Event.m_union.LoadDll.hFile;
-                Modules.Add(InstModule.Name, InstModule);
+                Modules[InstModule.Name] = InstModule;
                 InstModule.serialNum = InstModule.debugInfo.SerialNum;
-                moduleMap.Add(InstModule.serialNum, InstModule);
+                moduleMap[InstModule.serialNum] = InstModule;
 
             }
             // The DLL file handle is closed whether or not the module is selected;
