@@ -189,18 +189,22 @@ public class ProjectEntry : IComparable
 	}
 
 	/// <summary>
-	/// This always reads this entry's own SysExceptList, not the inherited one. Example: {0, 7}
+	/// This reads the list given, or else this entry's own SysExceptList. Example: {0, 7}
 	/// removes GetMessageMap and OnPaint, leaving ten of the twelve defaults. Out-of-range indexes
 	/// are ignored.
 	/// </summary>
-	public Hashtable EvaluateSysExceptHash()
+	public Hashtable EvaluateSysExceptHash( ArrayList sysExceptList = null )
 	{
+		if ( sysExceptList == null )
+		{
+			sysExceptList = SysExceptList;
+		}
 		Hashtable sysHash  = DefaultExceptList.GetExceptHash();
 		Hashtable expHash = (Hashtable)sysHash.Clone();
 		ArrayList expList  = DefaultExceptList.GetExceptList();
-		for ( int i = 0; i < SysExceptList.Count; i++ )
+		for ( int i = 0; i < sysExceptList.Count; i++ )
 		{
-			int index = (int)SysExceptList[i];
+			int index = (int)sysExceptList[i];
 			if( index >= 0 && index < expList.Count )
 			{
 				string key = (string)expList[index];
@@ -222,9 +226,8 @@ public class ProjectEntry : IComparable
 			explist = SysExceptList;
 		}
 
-	    // exphash is built from this entry's own SysExceptList even when explist came from an
-	    // ancestor.
-	    exphash = EvaluateSysExceptHash();
+	    // exphash is built from explist, which may come from an ancestor.
+	    exphash = EvaluateSysExceptHash( explist );
 
 		return;
 	}

@@ -44,6 +44,8 @@ namespace Lantero.DebugAssist.Tests
 			Assert.Equal(new object[] { "ModuleFunc" }, list.ToArray());
 			folder.GetSysExceptList(ref sys, ref sysHash);
 			Assert.Same(module.SysExceptList, sys);
+			Assert.False(sysHash.ContainsKey("OnPaint"));     // the inherited list switches it off
+			Assert.True(sysHash.ContainsKey("AssertValid"));
 
 			module.InheritException = true;
 			file.GetExceptList(ref list, ref hash, ref excl, ref exclHash);
