@@ -478,7 +478,7 @@ namespace Lantero.DebugAssist
 
             peRoot.Name = solname;
 
-            if (moduleList == null || moduleList.Name == peRoot.Name)
+            if (moduleList == null || (moduleList != peRoot && moduleList.Name == peRoot.Name))
             {
                 peRoot.Children.Clear();
                 peRoot.ChildrenHash.Clear();
@@ -833,7 +833,8 @@ namespace Lantero.DebugAssist
 
         /// <summary>
         /// Writes the edit controls back into the selected entry. The module file and alternative
-        /// debug path are stored only for traceable modules. The function list is parsed only when
+        /// debug path are stored only for traceable modules; an untraceable module shows no settings
+        /// and keeps its own. The function list is parsed only when
         /// it is not inherited. The default exception settings are applied only when the Default
         /// Exceptions dialog was accepted for this node.
         /// </summary>
@@ -845,6 +846,8 @@ namespace Lantero.DebugAssist
                 return;
 
             ProjectEntry pe = (ProjectEntry)trvSelectModule.SelectedNode.Tag;
+            if (pe.IsModule() && !pe.IsTracibleModule())
+                return;
 
             if (pe.IsTracibleModule())
             {
@@ -867,13 +870,14 @@ namespace Lantero.DebugAssist
 
         /// <summary>
         /// Empty tokens from runs of separators are skipped. A name entered twice appears twice in
-        /// ExclusiveList but is added to ExclusiveHash only once.
+        /// ExclusiveList but is added to ExclusiveHash only once. Both are rebuilt from the text.
         /// </summary>
         private void ParseExlusiveFuncs(ProjectEntry pe, string str)
         {
             char[] separator = { ';', ' ', ',', '\t', '{', '}', '\x0A', '\x0D' };
 
             pe.ExclusiveList.Clear();
+            pe.ExclusiveHash.Clear();
 
             string[] splittedString = str.Split(separator);
 
@@ -928,6 +932,7 @@ namespace Lantero.DebugAssist
             str = ParseExclusives(pe);
 
             pe.ExceptList.Clear();
+            pe.ExceptHash.Clear();
 
             string[] splittedString = str.Split(separator);
 
@@ -1036,12 +1041,18 @@ namespace Lantero.DebugAssist
 
             string modFile = EvaluateModOutputFile(pe.Name, textModFile.Text);
 
-            FileInfo fi = new FileInfo(modFile);
-            OpenFileDialog.InitialDirectory = fi.DirectoryName;
+            // With no module file (none set, or its project not found) the browser opens with no
+            // start folder.
+            FileInfo fi = null;
+            if (modFile.Length > 0)
+            {
+                fi = new FileInfo(modFile);
+                OpenFileDialog.InitialDirectory = fi.DirectoryName;
+            }
             OpenFileDialog.Filter = "Executable files (*.exe)|*.exe|DLL files (*.dll)|*.dll|All files (*.*)|*.*";
             // Puts DLL first in the filter when the current module file is a .dll, so the dialog
             // opens on the matching type.
-            if (fi.Extension.ToLower() == ".dll")
+            if (fi != null && fi.Extension.ToLower() == ".dll")
                 OpenFileDialog.Filter = "DLL files (*.dll)|*.dll|Executable files (*.exe)|*.exe|All files (*.*)|*.*"; ;
             OpenFileDialog.Title = "Select a module file for trace";
             if (OpenFileDialog.ShowDialog() == DialogResult.OK)
@@ -1094,9 +1105,11 @@ namespace Lantero.DebugAssist
                 MessageBox.Show("Module " + pe.Name + " already exists");
                 return;
             }
-            // The group node must be added while the list is still empty, before the first child
-            // goes in, because this check relies on Count being 0.
-            if (extraModuleList.Children.Count == 0)
+            // The group node is added once; it stays in the tree when its modules are deleted.
+            bool bGroupShown = false;
+            foreach (TreeNode tnode in trvSelectModule.Nodes)
+                bGroupShown |= tnode.Tag == extraModuleList;
+            if (!bGroupShown)
             {
                 TreeNode tnodeExtra = new TreeNode(extraModuleList.Name);
                 tnodeExtra.Tag = extraModuleList;
@@ -1215,13 +1228,18 @@ namespace Lantero.DebugAssist
         /// <summary>
         /// Adds a directory as a folder entry and tree node under node. Subfolders are added before
         /// files when include_subdir is set. Only C++ files whose names are new to the folder are
-        /// added. Returns null when node has no entry.
+        /// added. Returns null when node has no entry or already holds an entry of that name.
         /// </summary>
         TreeNode AddFolder(TreeNode node, DirectoryInfo di, bool include_subdir)
         {
             if (node.Tag == null)
                 return null;
             ProjectEntry pe = (ProjectEntry)node.Tag;
+            if (pe.ChildrenHash.ContainsKey(di.Name))
+            {
+                MessageBox.Show("Folder " + di.Name + " already exists");
+                return null;
+            }
 
             ProjectEntry folder = new ProjectEntry();
             folder.Name = di.Name;
@@ -1278,7 +1296,8 @@ namespace Lantero.DebugAssist
 
             FolderBrowserDialog fbd = new FolderBrowserDialog();
             fbd.Description = "Choose a directory...";
-            fbd.ShowDialog();
+            if (fbd.ShowDialog() != DialogResult.OK)
+                return;
             string str = fbd.SelectedPath;
             DirectoryInfo di = new DirectoryInfo(str);
 
@@ -1302,7 +1321,8 @@ namespace Lantero.DebugAssist
 
             FolderBrowserDialog fbd = new FolderBrowserDialog();
             fbd.Description = "Choose a directory...";
-            fbd.ShowDialog();
+            if (fbd.ShowDialog() != DialogResult.OK)
+                return;
             string str = fbd.SelectedPath;
             DirectoryInfo di = new DirectoryInfo(str);
 
@@ -1330,6 +1350,11 @@ namespace Lantero.DebugAssist
             // A blank or whitespace name adds nothing.
             if (vfoldername.Length == 0)
                 return;
+            if (pe.ChildrenHash.ContainsKey(vfoldername))
+            {
+                MessageBox.Show("Folder " + vfoldername + " already exists");
+                return;
+            }
 
             ProjectEntry child = new ProjectEntry();
             child.Name = vfoldername;
@@ -1385,7 +1410,8 @@ namespace Lantero.DebugAssist
                 return;
             FolderBrowserDialog fbd = new FolderBrowserDialog();
             fbd.Description = "Choose a directory...";
-            fbd.ShowDialog();
+            if (fbd.ShowDialog() != DialogResult.OK)
+                return;
             string str = fbd.SelectedPath;
             str = str.Trim();
             txtAltDbgPath.Text = str;
@@ -1481,11 +1507,12 @@ namespace Lantero.DebugAssist
         }
 
         /// <summary>
-        /// Both buttons only hide the form. bAccept tells the caller which one was pressed, and the
-        /// instance is kept for reuse.
+        /// Both buttons only hide the form; OK first saves the selected node's edits. bAccept tells
+        /// the caller which one was pressed, and the instance is kept for reuse.
         /// </summary>
         private void btnOK_Click(object sender, EventArgs e)
         {
+            SaveNodeChange();
             bAccept = true;
             this.Hide();
         }

@@ -92,7 +92,7 @@ namespace Lantero.DebugAssist.Tests
 		{
 			HostedPackage hp = HostedPackage.Load();
 			string[] extra = null;
-			hp.Invoke(272, f =>
+			Dialogs d = hp.Invoke(272, f =>
 			{
 				MultiStateTreeView.MultiStateTreeView tree = f.Find<MultiStateTreeView.MultiStateTreeView>("trvSelectModule");
 				Click(f, "btnAddModule");    // cancelled
@@ -102,6 +102,13 @@ namespace Lantero.DebugAssist.Tests
 				addVirtual.Tag = module;
 				addVirtual.PerformClick();  // cancelled
 				addVirtual.PerformClick();  // Helpers
+				addVirtual.PerformClick();  // Helpers again: refused
+				foreach (string menu in new[] { "addFolderToolStripMenuItem", "addFolderIncSubToolStripMenuItem" })
+				{
+					ToolStripMenuItem addFolder = f.Field<ToolStripMenuItem>(menu);
+					addFolder.Tag = module;
+					addFolder.PerformClick();   // the folder browser is cancelled
+				}
 				// The new node has no image of its own: it reads and is drawn unchecked, as its entry starts.
 				TreeNode helpers = module.Nodes[0];
 				int drawn = helpers.ImageIndex < 0 ? tree.ImageIndex : helpers.ImageIndex;
@@ -111,11 +118,28 @@ namespace Lantero.DebugAssist.Tests
 			f => Click(f, "btnCancel"),
 			f => { f.Find<TextBox>("txtModFile").Text = "/opt/trace/tracer.dll"; Click(f, "btnOK"); },
 			f => { f.Find<TextBox>("txtName").Text = "Ignored"; Click(f, "btnCancel"); },
+			f => { f.Find<TextBox>("txtName").Text = "Helpers"; Click(f, "btnOK"); },
 			f => { f.Find<TextBox>("txtName").Text = "Helpers"; Click(f, "btnOK"); });
 			Assert.Equal(new[] { "Extra Modules", "tracer(module)", "1", "Helpers", "Unchecked " + (int)MultiStateTreeView.CheckState.Unchecked }, extra);
+			Assert.Equal(new[] { "Folder Helpers already exists" }, d.Messages.ToArray());
 			ProjectEntry tracer = (ProjectEntry)hp.Control.Field<DAProcess>("daProcess").extraModuleList.ChildrenHash["tracer"];
 			Assert.Equal("/opt/trace/tracer.dll", tracer.ModuleFile);
 			Assert.Equal(DAProjectEntryType.dfUserDefinedModule, ((ProjectEntry)tracer.ChildrenHash["Helpers"]).Type);
+		}
+
+		[Fact]
+		public void BrowsingForAModuleFileWithNoneSetOpensTheFileDialog()
+		{
+			HostedPackage hp = HostedPackage.Load();
+			Dialogs d = hp.Invoke(272, f =>
+			{
+				MultiStateTreeView.MultiStateTreeView tree = f.Find<MultiStateTreeView.MultiStateTreeView>("trvSelectModule");
+				tree.SelectedNode = tree.Nodes[0].Nodes[0];
+				f.Find<TextBox>("textModFile").Text = "";
+				Click(f, "btnBrowse");      // the file dialog is closed unanswered
+				Click(f, "btnCancel");
+			});
+			Assert.Equal(new[] { "SetScopeFrm", "DialogForm" }, d.Forms.ToArray());
 		}
 
 		[Fact]

@@ -43,6 +43,11 @@ namespace Lantero.DebugAssist.Tests
 			Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(typeof(DebugAssist).Assembly.Location), "VS8.0", "TraceSetting_Sample.dat")));
 			Assert.Equal(Path.Combine(hp.SolutionDir, "Debug", "Sample.exe"), SetScopeFrm.EvaluateModOutputFile("Sample", module.fullPath));
 
+			// Reading the solution again on the same form keeps each entry's settings.
+			SetScopeFrm form = hp.Control.Field<SetScopeFrm>("setScopeFrm");
+			Ui.Run(() => form.EnumSolutionModules());
+			Assert.Equal(MultiStateTreeView.CheckState.Indeterminate, ((ProjectEntry)form.moduleList.ChildrenHash["Sample"]).checkState);
+
 			// A project item change makes the scope stale; reopening reads the saved settings.
 			hp.Host.RaiseProjectItemEvent("ItemAdded", null);
 			Assert.True(proc.bPrjEntryDirty);
@@ -63,6 +68,7 @@ namespace Lantero.DebugAssist.Tests
 			HostedPackage hp = HostedPackage.Load();
 			string inherited = null;
 			int extraBefore = 0, extraAfter = 0;
+			ProjectEntry headerEntry = null;
 			Dialogs d = hp.Invoke(272, f =>
 			{
 				MultiStateTreeView.MultiStateTreeView tree = f.Find<MultiStateTreeView.MultiStateTreeView>("trvSelectModule");
@@ -80,6 +86,16 @@ namespace Lantero.DebugAssist.Tests
 				delete.Tag = module;
 				delete.PerformClick();
 				extraAfter = tree.Nodes[1].Nodes.Count;
+
+				// A name taken out of the list is no longer an exception, and OK keeps the edit in view.
+				TreeNode headerNode = projectNode.Nodes[0];
+				headerEntry = (ProjectEntry)headerNode.Tag;
+				tree.SelectedNode = headerNode;
+				f.Find<CheckBox>("chkFromParent").Checked = false;
+				f.Find<TextBox>("textExceptions").Text = "Qux; Quux {Corge}";
+				tree.SelectedNode = projectNode.Nodes[1];
+				tree.SelectedNode = headerNode;
+				f.Find<TextBox>("textExceptions").Text = "Qux";
 				f.Find<Button>("btnOK").PerformClick();
 			}, f => { f.Find<TextBox>("txtModFile").Text = "/opt/trace/tracer.dll"; f.Find<Button>("btnOK").PerformClick(); });
 			Assert.Equal("Foo; Bar\r\n{Baz}", inherited);
@@ -87,6 +103,9 @@ namespace Lantero.DebugAssist.Tests
 			ProjectEntry project = (ProjectEntry)proc.moduleList.ChildrenHash["Sample"];
 			Assert.Equal(new object[] { "Foo", "Bar" }, project.ExceptList.ToArray());
 			Assert.Equal(new object[] { "Baz" }, project.ExclusiveList.ToArray());
+			Assert.Equal(new object[] { "Qux" }, ((ProjectEntry)project.ChildrenHash["Header Files"]).ExceptList.ToArray());
+			Assert.Equal(new object[] { "Qux" }, new ArrayList(headerEntry.ExceptHash.Keys).ToArray());
+			Assert.Empty(headerEntry.ExclusiveHash);
 			Assert.Equal(new[] { "Are you sure to delete this node and all its children?" }, d.Messages.ToArray());
 			Assert.Equal(1, extraBefore);
 			Assert.Equal(0, extraAfter);
