@@ -422,11 +422,12 @@ namespace Lantero.DebugAssist
 		// Release all COM events and stuff.
 		protected override void Dispose( bool disposing )
 		{
-			// Events are unadvised after the base dispose; both unadvise helpers guard against
-			// repeated calls, since the cookie is reset to zero and the events object is cleared.
-			base.Dispose( disposing );
+			// Events are unadvised before the base dispose, while the services are still there;
+			// both unadvise helpers guard against repeated calls, since the cookie is reset to zero
+			// and the events object is cleared.
 			UnAdviseProjectItemEvents();
 			UnAdviseSolutionEvents();
+			base.Dispose( disposing );
 		}
 		#endregion
 
