@@ -2618,8 +2618,9 @@ namespace Lantero.DebugAssist
 	}
 
 	/// <summary>
-	/// Lets a trace data file name only the types a saved trace holds: the thread table, its
-	/// point lists and this assembly's trace classes. Any other type ends the read.
+	/// Lets a trace data file name only the types a saved trace holds: the thread table and its
+	/// point lists (Hashtable, ArrayList) and this assembly's own classes. Any other type ends
+	/// the read.
 	/// </summary>
 	sealed class TraceDataBinder : System.Runtime.Serialization.SerializationBinder
 	{
